@@ -118,9 +118,10 @@ namespace WiFiAnalyze.Models
             ShowHidden          = d.ShowHidden;
             ShowOutOfRange      = d.ShowOutOfRange;
             ShowOverlappingOnly = d.ShowOverlappingOnly;
-            // ColorScheme, RememberFilters and HasSeenWelcome are not copied here and keep their
+            // RememberFilters and HasSeenWelcome are not on the Settings page and keep their
             // current values.
             Theme               = d.Theme;
+            ColorScheme         = d.ColorScheme;
             IntervalDelaySec    = d.IntervalDelaySec;
             UpperBorderDbm      = d.UpperBorderDbm;
             LowerBorderDbm      = d.LowerBorderDbm;

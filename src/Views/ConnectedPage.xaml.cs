@@ -173,6 +173,7 @@ public partial class ConnectedPage : UserControl
         }
 
         UpdateTrayFromConnection(n);
+        UpdateBandCount();
     }
 
     private void UpdateTrayFromConnection(WiFiNetworkModel? n)

@@ -219,16 +219,16 @@ namespace WiFiAnalyze.Views
                 }
 
                 // Drop detection
-                if (timeout && _wasConnected) { _drops++; _wasConnected = false; }
+                bool dropped = timeout && _wasConnected;
+                if (dropped) { _drops++; _wasConnected = false; }
                 else if (!timeout) { _wasConnected = true; }
 
                 // Alert checks (toggles captured on UI thread above — no cross-thread control reads here)
                 var alerts = new List<(string Msg, Color Col)>();
                 if (!timeout && _alertLatency && ms > _pingThresholdMs)
                     alerts.Add(($"⚠ High latency: {ms:F0} ms (threshold: {_pingThresholdMs:F0} ms)", Color.FromRgb(255, 152, 0)));
-                // The line above has already set _wasConnected to false on any timeout, so while
-                // this alert is enabled it fires on every timed-out ping, not just the first.
-                if (timeout && _alertDisconnect && !_wasConnected)
+                // Fires once per outage, on the timed-out ping that starts it.
+                if (dropped && _alertDisconnect)
                     alerts.Add(("🔴 Connection drop detected — ping timed out", Color.FromRgb(229, 57, 53)));
                 // Packet loss is checked only on every 20th ping, so an alert appears at most once
                 // per 40 seconds. It is cumulative over the session: 3 failures out of 60 pings is
@@ -351,7 +351,7 @@ namespace WiFiAnalyze.Views
             DrawGraphGrid(TrafficCanvas, TrafficYAxis, w, h, maxVal, v => FormatSpeed(v));
             DrawLine(TrafficCanvas, snapshot.Select(s => s.Down).ToList(), maxVal, w, h, ThemeHelper.Accent.Color, 40);
             DrawLine(TrafficCanvas, snapshot.Select(s => s.Up).ToList(),   maxVal, w, h, Color.FromRgb(102, 187, 106), 30);
-            DrawTimeLabels(TrafficCanvas, w, h, snapshot.Count);
+            DrawTimeLabels(TrafficCanvas, w, h, snapshot.Count, 1);
         }
 
         private void DrawPingGraph()
@@ -387,7 +387,7 @@ namespace WiFiAnalyze.Views
             }
 
             DrawLine(PingCanvas, values, maxVal, w, h, Color.FromRgb(171, 71, 188), 40);
-            DrawTimeLabels(PingCanvas, w, h, values.Count);
+            DrawTimeLabels(PingCanvas, w, h, values.Count, 2);
         }
 
         private static void DrawGraphGrid(Canvas canvas, Canvas yAxis, double w, double h, double maxVal, Func<double,string> label)
@@ -452,14 +452,14 @@ namespace WiFiAnalyze.Views
             });
         }
 
-        private static void DrawTimeLabels(Canvas canvas, double w, double h, int count)
+        private static void DrawTimeLabels(Canvas canvas, double w, double h, int count, double secondsPerSample)
         {
             for (int i = 0; i <= 3; i++)
             {
                 double x = w * i / 3.0;
-                // Each label assumes one sample per second. With 60 samples, the labels read -60s,
-                // -40s, -20s and now, at x = 0, w/3, 2w/3 and w.
-                int secsAgo = (int)((3 - i) * count / 3.0);
+                // The caller gives its sampling interval. With 60 samples a second apart, the
+                // labels read -60s, -40s, -20s and now, at x = 0, w/3, 2w/3 and w.
+                int secsAgo = (int)((3 - i) * count * secondsPerSample / 3.0);
                 canvas.Children.Add(new TextBlock
                 {
                     Text = secsAgo == 0 ? "now" : $"-{secsAgo}s",
@@ -806,10 +806,10 @@ namespace WiFiAnalyze.Views
                     var elapsed = DateTime.Now - _uptimeStart;
                     UptimeClockLabel.Text = elapsed.ToString(@"hh\:mm\:ss");
 
-                    // The online test depends on the weak-signal toggle. When it is set, the last
-                    // ping result decides. Otherwise, any wireless adapter being up counts as
+                    // The online test depends on the connection-drop toggle. When it is set, the
+                    // last ping result decides. Otherwise, any wireless adapter being up counts as
                     // online.
-                    bool isOnline = _alertSignal ? (_lastPing >= 0) : IsNetworkUp();
+                    bool isOnline = _alertDisconnect ? (_lastPing >= 0) : IsNetworkUp();
 
                     // A log is written only on the online-to-offline edge, and a new session
                     // starts only on the reverse edge. This means each outage produces exactly one

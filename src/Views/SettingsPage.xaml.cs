@@ -56,8 +56,9 @@ namespace WiFiAnalyze.Views
             // Any theme other than "Light", including null or an unknown name, shows as Dark.
             ThemeCombo.SelectedIndex = Current.Theme == "Light" ? 1 : 0;
             RbTriad.IsChecked = Current.ColorScheme == "Triad";
-            // Any scheme other than "Triad" checks Complement.
-            RbComplement.IsChecked = Current.ColorScheme != "Triad";
+            RbAccent.IsChecked = Current.ColorScheme == "Accent";
+            // Any scheme other than "Triad" or "Accent" checks Complement.
+            RbComplement.IsChecked = Current.ColorScheme is not ("Triad" or "Accent");
             IntervalSlider.Value = Current.IntervalDelaySec;
             IntervalLabel.Text = FormatSeconds(Current.IntervalDelaySec);
             LowerDbmSlider.Value = Current.LowerBorderDbm;
@@ -92,6 +93,7 @@ namespace WiFiAnalyze.Views
             };
             RbTriad.Checked += (_, __) => { if (!_loading) { Current.ColorScheme = "Triad"; MarkChanged(); } };
             RbComplement.Checked += (_, __) => { if (!_loading) { Current.ColorScheme = "Complement"; MarkChanged(); } };
+            RbAccent.Checked += (_, __) => { if (!_loading) { Current.ColorScheme = "Accent"; MarkChanged(); } };
 
             AdapterCombo.SelectionChanged += (_, __) =>
             {
