@@ -52,10 +52,18 @@ namespace WiFiAnalyze.Views
             HelpView.NavigateTo(key);
         }
 
+        /// <summary>
+        /// A new page each time, because SettingsPage reads the settings and draws its Expert Mode
+        /// card only when it loads, and Ctrl+E may have changed them since.
+        /// </summary>
         private void SettingsBtn_Click(object sender, RoutedEventArgs e)
         {
             if (SettingsOverlay.Visibility == Visibility.Visible) CloseSettingsOverlay();
-            else SettingsOverlay.Visibility = Visibility.Visible;
+            else
+            {
+                SettingsHost.Child = new SettingsPage();
+                SettingsOverlay.Visibility = Visibility.Visible;
+            }
         }
 
         /// <summary>The help text is redrawn so that a theme change made in Settings reaches it.</summary>

@@ -17,6 +17,7 @@ public class HelpersTests
     public void OuiLookup_TakesDashesAnyCase_AndNeedsThreeGroups()
     {
         Assert.Equal("Netgear", OuiHelper.Lookup("00-09-5b-01-02-03"));
+        Assert.Equal("Cisco", OuiHelper.Lookup("00:00:0C:12:34:56"));
         Assert.Equal("", OuiHelper.Lookup("00:09"));
         Assert.Equal("", OuiHelper.Lookup("ff:ff:ff:00:00:00"));
     }
