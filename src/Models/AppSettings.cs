@@ -38,6 +38,8 @@ namespace WiFiAnalyze.Models
         public bool   AutoSortNetworkList   { get; set; } = false;
         public int    BeeperVolume      { get; set; } = 100;
         public bool   AppMode           { get; set; } = false;
+        // The name shown in the Settings adapter list; "Auto-detect" is its first entry.
+        public string WiFiAdapter       { get; set; } = "Auto-detect";
 
         // ── UI State ─────────────────────────────────────────────────────
         public bool   HasSeenWelcome    { get; set; } = false;
@@ -132,6 +134,7 @@ namespace WiFiAnalyze.Models
             AutoSortNetworkList = d.AutoSortNetworkList;
             BeeperVolume        = d.BeeperVolume;
             AppMode             = d.AppMode;
+            WiFiAdapter         = d.WiFiAdapter;
             SlaDownloadMbps     = d.SlaDownloadMbps;
             SlaUploadMbps       = d.SlaUploadMbps;
             // Resetting also clears every approved network.

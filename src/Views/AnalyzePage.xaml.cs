@@ -65,14 +65,16 @@ namespace WiFiAnalyze.Views
         public AnalyzePage()
         {
             InitializeComponent();
+            // Wired once here, not on Loaded, which fires again each time the page re-enters the
+            // visual tree and would pile the handlers up.
+            MouseWheel += Graph_MouseWheel;
+            ShowLabels.Checked   += (_, _) => DrawGraph();
+            ShowLabels.Unchecked += (_, _) => DrawGraph();
+            ShowBssid.Checked    += (_, _) => DrawGraph();
+            ShowBssid.Unchecked  += (_, _) => DrawGraph();
             Loaded += (_, __) =>
             {
                 _loaded = true;
-                MouseWheel += Graph_MouseWheel;
-                ShowLabels.Checked   += (_, _) => DrawGraph();
-                ShowLabels.Unchecked += (_, _) => DrawGraph();
-                ShowBssid.Checked    += (_, _) => DrawGraph();
-                ShowBssid.Unchecked  += (_, _) => DrawGraph();
                 ApplyExpertUi();
             };
         }

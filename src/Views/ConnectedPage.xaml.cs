@@ -35,9 +35,8 @@ public partial class ConnectedPage : UserControl
     public ConnectedPage()
     {
         InitializeComponent();
-        Loaded += (s,_) => {
-            SizeChanged += (_,_) => UpdateBar();
-        };
+        // Added once here; on Loaded, each return to the visual tree would add another.
+        SizeChanged += (_,_) => UpdateBar();
     }
 
     private void SignalTrendCanvas_SizeChanged(object sender, SizeChangedEventArgs e)

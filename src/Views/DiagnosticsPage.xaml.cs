@@ -71,8 +71,16 @@ namespace WiFiAnalyze.Views
         public DiagnosticsPage()
         {
             InitializeComponent();
-            Loaded  += (_, __) => { _loaded = true; WireAlertControls(); };
-            Unloaded += (_, __) => { _trafficTimer?.Dispose(); _pingTimer?.Dispose(); };
+            // The controls are wired once; Loaded fires again each time the page re-enters the
+            // visual tree. Monitoring stops on Unloaded and starts again on Loaded if the page
+            // is showing, or on the next visit to its tab.
+            WireAlertControls();
+            Loaded  += (_, __) => { _loaded = true; if (IsVisible) StartIfNeeded(); };
+            Unloaded += (_, __) =>
+            {
+                _trafficTimer?.Dispose(); _pingTimer?.Dispose(); _dnsTimer?.Dispose(); _adapterTimer?.Dispose();
+                _started = false;
+            };
         }
 
         private void WireAlertControls()
@@ -89,7 +97,7 @@ namespace WiFiAnalyze.Views
 
         public void StartIfNeeded()
         {
-            // This guard makes repeated calls harmless, so timers are created only once.
+            // This guard makes repeated calls harmless, so timers are created only once per load.
             if (_started) return;
             _started = true;
             _sessionStart = DateTime.Now;
@@ -819,10 +827,10 @@ namespace WiFiAnalyze.Views
                         _wasOnline = false;
                         var sessionDuration = DateTime.Now - _currentSessionStart;
                         _currentUptimeDuration = sessionDuration;
-                        SaveSessionLog(_currentSessionStart, sessionDuration, "Connection lost");
+                        bool saved = SaveSessionLog(_currentSessionStart, sessionDuration, "Connection lost");
                         UptimeStatusLabel.Text = "⚠  Connection lost!";
                         UptimeStatusDot.Foreground = new SolidColorBrush(Color.FromRgb(229, 57, 53));
-                        UptimeSubLabel.Text = $"Was up for {FormatDuration(sessionDuration)} — log saved";
+                        UptimeSubLabel.Text = $"Was up for {FormatDuration(sessionDuration)} — {(saved ? "log saved" : "log not saved")}";
                         AddEvent($"📋 Connection drop logged: was online for {FormatDuration(sessionDuration)}",
                                  Color.FromRgb(255, 152, 0));
                     }
@@ -851,8 +859,8 @@ namespace WiFiAnalyze.Views
             if (_wasOnline)
             {
                 var duration = DateTime.Now - _currentSessionStart;
-                SaveSessionLog(_currentSessionStart, duration, reason);
-                UptimeSubLabel.Text = $"Final uptime: {FormatDuration(duration)} — log saved";
+                bool saved = SaveSessionLog(_currentSessionStart, duration, reason);
+                UptimeSubLabel.Text = $"Final uptime: {FormatDuration(duration)} — {(saved ? "log saved" : "log not saved")}";
             }
 
             UptimeStartBtn.Content = "▶  Start";
@@ -861,8 +869,10 @@ namespace WiFiAnalyze.Views
             UptimeClockLabel.Text = "00:00:00";
         }
 
-        private void SaveSessionLog(DateTime start, TimeSpan duration, string reason)
+        /// <summary>Returns whether the report file was written, so callers do not claim a saved log.</summary>
+        private bool SaveSessionLog(DateTime start, TimeSpan duration, string reason)
         {
+            bool saved = false;
             try
             {
                 System.IO.Directory.CreateDirectory(LogFolder);
@@ -957,6 +967,7 @@ namespace WiFiAnalyze.Views
                 html.AppendLine("</div></body></html>");
 
                 System.IO.File.WriteAllText(filePath, html.ToString(), System.Text.Encoding.UTF8);
+                saved = true;
                 // The session is recorded only after the file has been written. If the write
                 // throws, the empty catch skips both the record and opening the report.
                 _uptimeSessions.Add(new UptimeSession(start, duration, reason));
@@ -965,6 +976,7 @@ namespace WiFiAnalyze.Views
                 System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(filePath) { UseShellExecute = true });
             }
             catch { }
+            return saved;
         }
 
         private void UptimeLogBtn_Click(object sender, RoutedEventArgs e)

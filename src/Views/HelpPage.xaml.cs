@@ -216,23 +216,22 @@ namespace WiFiAnalyze.Views
                 HighlightNav(NavConnected);
                 ShowContent("Connected");
             };
-            Loaded += (_, __) =>
-            {
-                NavExpert.Click       += NavBtn_Click;
-                NavConnected.Click    += NavBtn_Click;
-                NavAnalyze.Click      += NavBtn_Click;
-                NavNetworks.Click     += NavBtn_Click;
-                NavProperties.Click   += NavBtn_Click;
-                NavSpeedTest.Click    += NavBtn_Click;
-                NavSignalMap.Click    += NavBtn_Click;
-                NavFilters.Click      += NavBtn_Click;
-                NavSettings.Click     += NavBtn_Click;
-                NavDiagnostics.Click  += NavBtn_Click;
-                NavChangeChannel.Click += NavBtn_Click;
-                NavHotkeys.Click      += NavBtn_Click;
-                ExportHtmlBtn.Click   += ExportHtmlBtn_Click;
-                ExportHtmlBtnTop.Click += ExportHtmlBtn_Click;
-            };
+            // Wired once here, not on Loaded, which fires again each time the page re-enters the
+            // visual tree and would add every handler once more.
+            NavExpert.Click       += NavBtn_Click;
+            NavConnected.Click    += NavBtn_Click;
+            NavAnalyze.Click      += NavBtn_Click;
+            NavNetworks.Click     += NavBtn_Click;
+            NavProperties.Click   += NavBtn_Click;
+            NavSpeedTest.Click    += NavBtn_Click;
+            NavSignalMap.Click    += NavBtn_Click;
+            NavFilters.Click      += NavBtn_Click;
+            NavSettings.Click     += NavBtn_Click;
+            NavDiagnostics.Click  += NavBtn_Click;
+            NavChangeChannel.Click += NavBtn_Click;
+            NavHotkeys.Click      += NavBtn_Click;
+            ExportHtmlBtn.Click   += ExportHtmlBtn_Click;
+            ExportHtmlBtnTop.Click += ExportHtmlBtn_Click;
         }
 
         /// <summary>

@@ -59,6 +59,9 @@ namespace WiFiAnalyze.Views
             RbAccent.IsChecked = Current.ColorScheme == "Accent";
             // Any scheme other than "Triad" or "Accent" checks Complement.
             RbComplement.IsChecked = Current.ColorScheme is not ("Triad" or "Accent");
+            // An adapter that is no longer listed falls back to Auto-detect.
+            AdapterCombo.SelectedIndex = Math.Max(0, AdapterCombo.Items.Cast<ComboBoxItem>()
+                .ToList().FindIndex(i => i.Content as string == Current.WiFiAdapter));
             IntervalSlider.Value = Current.IntervalDelaySec;
             IntervalLabel.Text = FormatSeconds(Current.IntervalDelaySec);
             LowerDbmSlider.Value = Current.LowerBorderDbm;
@@ -97,7 +100,9 @@ namespace WiFiAnalyze.Views
 
             AdapterCombo.SelectionChanged += (_, __) =>
             {
-                if (!_loading) MarkChanged();
+                if (_loading) return;
+                Current.WiFiAdapter = (AdapterCombo.SelectedItem as ComboBoxItem)?.Content as string ?? "Auto-detect";
+                MarkChanged();
             };
             // The sliders snap to whole ticks, so the int cast does not lose a fraction. A delay
             // of 0 shows as manual only.
