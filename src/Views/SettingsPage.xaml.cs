@@ -308,52 +308,52 @@ namespace WiFiAnalyze.Views
             var res = Application.Current.Resources;
             if (isLight)
             {
-                SetBg("BgBrush", 240, 242, 248);
-                SetBg("SurfaceBrush", 255, 255, 255);
-                SetBg("Surface2Brush", 228, 230, 240);
-                SetBg("BorderBrush", 180, 185, 210);
-                SetBg("AccentBrush", 21, 101, 192);
-                SetBg("AccentLightBrush", 21, 101, 192);
-                SetBg("TextPrimary", 15, 15, 35);
-                SetBg("TextSecondary", 55, 60, 100);
-                SetBg("TextTertiary", 90, 95, 130);
-                SetBg("GoodBrush", 27, 120, 55);
-                SetBg("FairBrush", 155, 100, 0);
-                SetBg("PoorBrush", 185, 28, 28);
-                SetBg("HoverBrush", 210, 215, 235);
-                SetBg("TabHoverBrush", 200, 210, 230);
-                SetBg("DropdownBrush", 245, 246, 252);
-                SetBg("ComboItemBrush", 245, 246, 252);
-                SetBg("ComboItemHoverBrush", 220, 225, 245);
+                SetBrush("BgBrush", 240, 242, 248);
+                SetBrush("SurfaceBrush", 255, 255, 255);
+                SetBrush("Surface2Brush", 228, 230, 240);
+                SetBrush("BorderBrush", 180, 185, 210);
+                SetBrush("AccentBrush", 21, 101, 192);
+                SetBrush("AccentLightBrush", 21, 101, 192);
+                SetBrush("TextPrimary", 15, 15, 35);
+                SetBrush("TextSecondary", 55, 60, 100);
+                SetBrush("TextTertiary", 90, 95, 130);
+                SetBrush("GoodBrush", 27, 120, 55);
+                SetBrush("FairBrush", 155, 100, 0);
+                SetBrush("PoorBrush", 185, 28, 28);
+                SetBrush("HoverBrush", 210, 215, 235);
+                SetBrush("TabHoverBrush", 200, 210, 230);
+                SetBrush("DropdownBrush", 245, 246, 252);
+                SetBrush("ComboItemBrush", 245, 246, 252);
+                SetBrush("ComboItemHoverBrush", 220, 225, 245);
                 // The overlay backdrop is partly transparent: alpha 180 in light mode and 204 in
                 // dark mode.
                 Application.Current.Resources["OverlayBackdrop"] = new SolidColorBrush(Color.FromArgb(180, 200, 205, 220));
             }
             else
             {
-                SetBg("BgBrush", 30, 30, 46);
-                SetBg("SurfaceBrush", 42, 42, 62);
-                SetBg("Surface2Brush", 49, 49, 72);
-                SetBg("BorderBrush", 58, 58, 85);
-                SetBg("AccentBrush", 21, 101, 192);
-                SetBg("AccentLightBrush", 66, 165, 245);
-                SetBg("TextPrimary", 238, 238, 245);
-                SetBg("TextSecondary", 153, 153, 187);
-                SetBg("TextTertiary", 102, 102, 136);
-                SetBg("GoodBrush", 67, 160, 71);
-                SetBg("FairBrush", 251, 192, 45);
-                SetBg("PoorBrush", 229, 57, 53);
-                SetBg("HoverBrush", 42, 42, 74);
-                SetBg("TabHoverBrush", 34, 51, 74);
-                SetBg("DropdownBrush", 37, 37, 53);
-                SetBg("ComboItemBrush", 42, 42, 62);
-                SetBg("ComboItemHoverBrush", 58, 58, 94);
+                SetBrush("BgBrush", 30, 30, 46);
+                SetBrush("SurfaceBrush", 42, 42, 62);
+                SetBrush("Surface2Brush", 49, 49, 72);
+                SetBrush("BorderBrush", 58, 58, 85);
+                SetBrush("AccentBrush", 21, 101, 192);
+                SetBrush("AccentLightBrush", 66, 165, 245);
+                SetBrush("TextPrimary", 238, 238, 245);
+                SetBrush("TextSecondary", 153, 153, 187);
+                SetBrush("TextTertiary", 102, 102, 136);
+                SetBrush("GoodBrush", 67, 160, 71);
+                SetBrush("FairBrush", 251, 192, 45);
+                SetBrush("PoorBrush", 229, 57, 53);
+                SetBrush("HoverBrush", 42, 42, 74);
+                SetBrush("TabHoverBrush", 34, 51, 74);
+                SetBrush("DropdownBrush", 37, 37, 53);
+                SetBrush("ComboItemBrush", 42, 42, 62);
+                SetBrush("ComboItemHoverBrush", 58, 58, 94);
                 Application.Current.Resources["OverlayBackdrop"] = new SolidColorBrush(Color.FromArgb(204, 0, 0, 24));
             }
 
             // This assigns a new brush to the key instead of changing the old one, which is what
             // makes DynamicResource consumers pick up the change.
-            void SetBg(string key, byte r, byte g, byte b) => res[key] = new SolidColorBrush(Color.FromRgb(r, g, b));
+            void SetBrush(string key, byte r, byte g, byte b) => res[key] = new SolidColorBrush(Color.FromRgb(r, g, b));
         }
 
         /// <summary>
