@@ -80,7 +80,7 @@ public partial class ConnectedPage : UserControl
 
     private void ApplyData(WiFiNetworkModel? n, NetworkInfo info)
     {
-        bool appMode = AppSettings.Current.AppMode;
+        bool expert = AppSettings.Current.AppMode;
         // Reset on every update. The banner comes back only if UpdateStickyClientWarning finds a
         // stronger AP again this round.
         StickyClientBanner.Visibility = Visibility.Collapsed;
@@ -130,7 +130,7 @@ public partial class ConnectedPage : UserControl
             EncVal.Text = n.Encryption;
             BandBadge.Text = n.BandLabel;
             StatusText.Text = $"Connected · {SignalHelper.GetQualityLabel(n.SignalPercent)}";
-            if (appMode) UpdateStickyClientWarning(n);
+            if (expert) UpdateStickyClientWarning(n);
         }
         else
         {
@@ -150,7 +150,7 @@ public partial class ConnectedPage : UserControl
         DrawRing(_lastPct);
         UpdateBar();
 
-        if (appMode && n != null)
+        if (expert && n != null)
         {
             // Keeps at most 60 samples. The oldest ones are dropped first.
             _signalHistory.Enqueue((DateTime.Now, n.SignalDbm));
@@ -163,7 +163,7 @@ public partial class ConnectedPage : UserControl
         }
 
         ApplyExpertModeUi();
-        if (appMode)
+        if (expert)
         {
             _ = SampleConnectionQualityIfDueAsync();
             if (n != null && !string.IsNullOrEmpty(_lastBssid) &&
@@ -188,12 +188,12 @@ public partial class ConnectedPage : UserControl
 
     public void ApplyExpertModeUi()
     {
-        bool appMode = AppSettings.Current.AppMode;
+        bool expert = AppSettings.Current.AppMode;
         // Detects the switch into expert mode, so the first score sample can skip the cooldown.
-        bool enteringApp = appMode && !_lastExpertFlag;
-        _lastExpertFlag = appMode;
+        bool enteringExpert = expert && !_lastExpertFlag;
+        _lastExpertFlag = expert;
 
-        if (enteringApp)
+        if (enteringExpert)
         {
             // Makes the next sample bypass the 8 s cooldown and use a single ping, so a score
             // appears quickly.
@@ -201,10 +201,10 @@ public partial class ConnectedPage : UserControl
             _ = SampleConnectionQualityIfDueAsync();
         }
 
-        ExpertToolsPanel.Visibility = appMode ? Visibility.Visible : Visibility.Collapsed;
-        RoamingHistoryBar.Visibility = appMode ? Visibility.Visible : Visibility.Collapsed;
-        SignalTrendSection.Visibility = appMode ? Visibility.Visible : Visibility.Collapsed;
-        if (appMode)
+        ExpertToolsPanel.Visibility = expert ? Visibility.Visible : Visibility.Collapsed;
+        RoamingHistoryBar.Visibility = expert ? Visibility.Visible : Visibility.Collapsed;
+        SignalTrendSection.Visibility = expert ? Visibility.Visible : Visibility.Collapsed;
+        if (expert)
         {
             RefreshExpertToolsPanel();
             RefreshRoamingBar();
@@ -388,7 +388,6 @@ public partial class ConnectedPage : UserControl
 
             using var ping = new Ping();
             int pingCount = quickSample ? 1 : 3;
-            _skipNextScoreCooldown = false;
             for (int i = 0; i < pingCount; i++)
             {
                 sent++;

@@ -303,7 +303,7 @@ namespace WiFiAnalyze.Views
                 // The ping times out after 1500 ms, which is shorter than the 2-second tick. Any
                 // non-success status or exception becomes -1, meaning timeout.
                 var reply = await ping.SendPingAsync(host, 1500);
-                return reply.Status == IPStatus.Success ? (double)reply.RoundtripTime : -1;
+                return reply.Status == IPStatus.Success ? reply.RoundtripTime : -1;
             }
             catch { return -1; }
         }
@@ -356,7 +356,7 @@ namespace WiFiAnalyze.Views
             double niceMax = Math.Pow(10, Math.Floor(Math.Log10(maxVal)));
             maxVal = Math.Ceiling(maxVal / niceMax) * niceMax;
 
-            DrawGraphGrid(TrafficCanvas, TrafficYAxis, w, h, maxVal, v => FormatSpeed(v));
+            DrawGraphGrid(TrafficCanvas, TrafficYAxis, w, h, maxVal, FormatSpeed);
             DrawLine(TrafficCanvas, snapshot.Select(s => s.Down).ToList(), maxVal, w, h, ThemeHelper.Accent.Color, 40);
             DrawLine(TrafficCanvas, snapshot.Select(s => s.Up).ToList(),   maxVal, w, h, Color.FromRgb(102, 187, 106), 30);
             DrawTimeLabels(TrafficCanvas, w, h, snapshot.Count, 1);
